@@ -588,6 +588,7 @@ namespace ParticleEditor
                 writer.WriteStartDocument();
                 writer.WriteStartElement("Emitter");
                 writer.WriteAttributeString("name", Name.ToString());
+                writer.WriteAttributeString("imageid", ParticleImageID.ToString());
                 writer.WriteAttributeString("particlelifetime", ParticleLifetime.ToString());
                 writer.WriteAttributeString("numberofparticles", NumberOfParticles.ToString());
                 writer.WriteAttributeString("particlerate", ParticleRate.ToString());
