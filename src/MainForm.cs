@@ -74,8 +74,9 @@ namespace ParticleEditor
             // Resize compares against the current count, so the old one goes back first
             if (e.ChangedItem.Label == "NumberOfParticles")
             {
+                int newSize = emitter.NumberOfParticles;
                 emitter.NumberOfParticles = (int)e.OldValue;
-                emitter.Resize((int)e.ChangedItem.Value);
+                emitter.Resize(newSize);
             }
 
             // The setters don't recompute the rates
