@@ -14,7 +14,7 @@ namespace ParticleEditor.Tests
 {
     public class EmitterTests
     {
-        internal static object Field(ParticleEmitter emitter, string name)
+        static object Field(ParticleEmitter emitter, string name)
         {
             return typeof(ParticleEmitter).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(emitter);
         }
