@@ -315,9 +315,10 @@ namespace ParticleEditor
         /// </summary>
         public void Load(string fileName)
         {
+            XmlTextReader reader = null;
             try
             {
-                XmlTextReader reader = new XmlTextReader(fileName);
+                reader = new XmlTextReader(fileName);
                 // With no resolver, external DTDs and entities referenced by the file are not
                 // fetched.
                 reader.XmlResolver = null;
@@ -398,6 +399,11 @@ namespace ParticleEditor
                 // shown.
                 System.Windows.Forms.MessageBox.Show("Error trying to load " + fileName.Substring(fileName.LastIndexOf("\\") + 1) + ": " + ex.Message, "Error");
             }
+            finally
+            {
+                if (reader != null)
+                    reader.Close(); // Also closes the file after an error
+            }
         }
 
         /// <summary>
@@ -409,10 +415,11 @@ namespace ParticleEditor
         /// </summary>
         public void LoadInBinary(string fileName)
         {
+            FileStream stream = null;
             try
             {
                 // FileMode.Open throws if the file does not exist, and the catch below reports it.
-                FileStream stream = new FileStream(fileName, FileMode.Open);
+                stream = new FileStream(fileName, FileMode.Open);
                 BinaryReader reader = new BinaryReader(stream);
                 // SaveInBinary writes the name length as a separate int before the string.
                 // ReadString reads its own length prefix, so this value is read only to move past
@@ -511,6 +518,11 @@ namespace ParticleEditor
             {
                 System.Windows.Forms.MessageBox.Show("Error trying to load " + fileName.Substring(fileName.LastIndexOf("\\") + 1) + ": " + ex.Message, "Error");
             }
+            finally
+            {
+                if (stream != null)
+                    stream.Close(); // Also closes the file after an error
+            }
         }
 
         /// <summary>
@@ -519,9 +531,10 @@ namespace ParticleEditor
         /// </summary>
         public void SaveInBinary(string fileName)
         {
+            FileStream stream = null;
             try
             {
-                FileStream stream = new FileStream(fileName, FileMode.Create);
+                stream = new FileStream(fileName, FileMode.Create);
                 BinaryWriter writer = new BinaryWriter(stream);
                 // An int length is written ahead of the string, and BinaryWriter also prefixes the
                 // string with its own length, so the name carries two length prefixes.
@@ -571,6 +584,11 @@ namespace ParticleEditor
             {
                 System.Windows.Forms.MessageBox.Show("Error trying to load " + fileName.Substring(fileName.LastIndexOf("\\") + 1) + ": " + ex.Message, "Error");
             }
+            finally
+            {
+                if (stream != null)
+                    stream.Close(); // Also closes the file after an error
+            }
         }
 
         /// <summary>
@@ -579,10 +597,11 @@ namespace ParticleEditor
         /// </summary>
         public void Save(string fileName)
         {
+            XmlTextWriter writer = null;
             try
             {
                 // A null encoding makes XmlTextWriter write UTF-8.
-                XmlTextWriter writer = new XmlTextWriter(fileName, null);
+                writer = new XmlTextWriter(fileName, null);
 
                 #region "Emitter" stuff
                 writer.WriteStartDocument();
@@ -631,6 +650,11 @@ namespace ParticleEditor
             catch (Exception ex)
             {
                 System.Windows.Forms.MessageBox.Show("Error trying to load " + fileName.Substring(fileName.LastIndexOf("\\") + 1) + ": " + ex.Message, "Error");
+            }
+            finally
+            {
+                if (writer != null)
+                    writer.Close(); // Also closes the file after an error
             }
         }
         #endregion
@@ -877,6 +901,7 @@ namespace ParticleEditor
                     Particle p = aliveParticles[i];
                     aliveParticles.Remove(p); // Remove that particle from the alive list
                     deadParticles.Add(p); // Put that particle in the dead list to be reused
+                    --i; // The next particle has moved into this index
                 }
             }
         }
