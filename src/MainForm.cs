@@ -42,7 +42,7 @@ namespace ParticleEditor
             MainMenuStrip = menu;
 
             // Looping, upward particles that fade out, with the preview as the screen
-            emitter = new ParticleEmitter("Emitter", 40, 2.0f, 20, 0.0f, 0.0f, 0.0f, 0.0f, -100.0f, -100.0f,
+            emitter = new ParticleEmitter("Emitter", 40, 2.0f, 20, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, 0.0f, -100.0f, -100.0f,
                                           1.0f, 1.0f, Color.FromArgb(255, 255, 160, 0), Color.FromArgb(0, 255, 0, 0),
                                           true, 0, 0, 0, 8, 8, preview.Width, preview.Height);
             emitter.StartEmitter();

@@ -357,6 +357,7 @@ namespace ParticleEditor
                             EndXPosition = float.Parse(reader.GetAttribute("endxposition"));
                             EndYPosition = float.Parse(reader.GetAttribute("endyposition"));
                             StartScale = float.Parse(reader.GetAttribute("startscale"));
+                            EndScale = float.Parse(reader.GetAttribute("endscale"));
                             StartXVelocity = float.Parse(reader.GetAttribute("startxvelocity"));
                             StartYVelocity = float.Parse(reader.GetAttribute("startyvelocity"));
                             EndXVelocity = float.Parse(reader.GetAttribute("endxvelocity"));
@@ -623,6 +624,7 @@ namespace ParticleEditor
                 writer.WriteAttributeString("endxposition", EndXPosition.ToString());
                 writer.WriteAttributeString("endyposition", EndYPosition.ToString());
                 writer.WriteAttributeString("startscale", StartScale.ToString());
+                writer.WriteAttributeString("endscale", EndScale.ToString());
                 writer.WriteAttributeString("startxvelocity", StartXVelocity.ToString());
                 writer.WriteAttributeString("startyvelocity", StartYVelocity.ToString());
                 writer.WriteAttributeString("endxvelocity", EndXVelocity.ToString());
@@ -664,7 +666,7 @@ namespace ParticleEditor
         #region CONSTRUCTORS/RENDER/UPDATES/RESIZE
         // Huge constructor that took forever to write == HUGE HEADACHE!!
         public ParticleEmitter(string _name, int _numberOfParticles, float _particleLifetime, int _particleRate,
-                               float _startXPosition, float _endXPosition, float _startXVelocity, float _endXVelocity, 
+                               float _startXPosition, float _endXPosition, float _startYPosition, float _endYPosition, float _startXVelocity, float _endXVelocity, 
                                float _startYVelocity, float _endYVelocity, float _startScale, float _endScale,
                                Color _startColor, Color _endColor, bool _isLooping, int _coneSize, int _emitterRectWidth, int _emitterRectHeight,
                                int _particleWidth, int _particleHeight, int screenWidth, int screenHeight)
@@ -677,8 +679,8 @@ namespace ParticleEditor
 
             startXPosition = _startXPosition;
             endXPosition = _endXPosition;
-            startYPosition = _startYVelocity;
-            endYPosition = _startYVelocity;
+            startYPosition = _startYPosition;
+            endYPosition = _endYPosition;
             startXVelocity = _startXVelocity;
             endXVelocity = _endXVelocity;
             startYVelocity = _startYVelocity;
@@ -829,6 +831,7 @@ namespace ParticleEditor
                                 p.SetEmitter(this); // Initialize that individual Particle class emitter and use it so it can resize correctly later
 
                                 aliveParticles.Add(p); // Puts the new particle into the alive particles list
+                                deadParticles.RemoveAt(0); // The new particle takes a dead one's place
 
                                 timer = 1.0f / ParticleRate; // Don't change this
                             }
@@ -857,6 +860,7 @@ namespace ParticleEditor
                         p.SetEmitter(this); 
 
                         aliveParticles.Add(p);
+                        deadParticles.RemoveAt(0); // The new particle takes a dead one's place
 
                         timer = 1.0f / ParticleRate; // Don't change this
                     }
@@ -874,12 +878,13 @@ namespace ParticleEditor
                 aliveParticles[i].YVelocity += yVelocityRate;
                 aliveParticles[i].Scale += scaleRate;
                 int[] temp = new int[4];
-                // Each call sets the colour to StartColor plus a single step of colorRate, and the
-                // cast truncates toward zero. Start alpha 255 with a rate of -51 gives 204.
-                temp[0] = StartColor.A + (int) colorRate[0];
-                temp[1] = StartColor.R + (int) colorRate[1];
-                temp[2] = StartColor.G + (int) colorRate[2];
-                temp[3] = StartColor.B + (int) colorRate[3];
+                // The colour is StartColor plus colorRate times the particle's age, and the cast
+                // truncates toward zero. Start alpha 255 with a rate of -51 gives 204 after 1 second.
+                float age = ParticleLifetime - aliveParticles[i].Plifetime;
+                temp[0] = StartColor.A + (int) (colorRate[0] * age);
+                temp[1] = StartColor.R + (int) (colorRate[1] * age);
+                temp[2] = StartColor.G + (int) (colorRate[2] * age);
+                temp[3] = StartColor.B + (int) (colorRate[3] * age);
 
                 for (int j = 0; j != 4; ++j) // Cap the max value at 255 and the least at 0
                 {

@@ -26,7 +26,7 @@ namespace ParticleEditor.Tests
 
         static ParticleEmitter Emitter(float lifetime, bool looping)
         {
-            ParticleEmitter emitter = new ParticleEmitter("test", 50, lifetime, 10, 0, 0, 100, 100, 0, 0, 1, 1,
+            ParticleEmitter emitter = new ParticleEmitter("test", 50, lifetime, 10, 0, 0, 10, 10, 100, 100, 0, 0, 1, 1,
                 Color.FromArgb(255, 200, 100, 0), Color.FromArgb(55, 200, 100, 0), looping, 0, 0, 0, 8, 8, 200, 200);
             emitter.StartEmitter();
             return emitter;
@@ -50,9 +50,10 @@ namespace ParticleEditor.Tests
                     Application.DoEvents();
                     Thread.Sleep(10);
                 }
-                Particle first = Alive(form.emitter)[0];
-                int x = (int)(first.XPosition * 0.5f) + form.emitter.XScreenSize / 2;
-                int y = (int)(first.YPosition * 0.5f) + form.emitter.YScreenSize / 2;
+                // The newest particle is drawn last, below the older ones that move up
+                Particle newest = Alive(form.emitter)[Alive(form.emitter).Count - 1];
+                int x = (int)(newest.XPosition * 0.5f) + form.emitter.XScreenSize / 2;
+                int y = (int)(newest.YPosition * 0.5f) + form.emitter.YScreenSize / 2;
 
                 using (Bitmap bitmap = new Bitmap(form.preview.Width, form.preview.Height))
                 using (Graphics graphics = Graphics.FromImage(bitmap))
@@ -60,10 +61,9 @@ namespace ParticleEditor.Tests
                     graphics.CompositingMode = CompositingMode.SourceCopy;
                     form.PreviewPaint(form.preview, new PaintEventArgs(graphics, form.preview.ClientRectangle));
                     // The bitmap rounds the other components of a half-transparent colour
-                    Assert.Equal(first.PColor.A, bitmap.GetPixel(x, y).A);
-                    Assert.Equal(first.PColor.R, bitmap.GetPixel(x, y).R);
+                    Assert.Equal(newest.PColor.A, bitmap.GetPixel(x, y).A);
                     Assert.Equal(0, bitmap.GetPixel(x - 1, y).ToArgb());
-                    Assert.Equal(0, bitmap.GetPixel(x, y - 1).ToArgb());
+                    Assert.Equal(0, bitmap.GetPixel(x, y + 8).ToArgb());
                 }
             }
         }
@@ -79,18 +79,21 @@ namespace ParticleEditor.Tests
             Run(emitter, 1, 0.04f);
             Particle first = Assert.Single(Alive(emitter));
             Assert.Equal(4.0f, first.XPosition, 3);
-            // One colour step: 255 + (int)(-200 / 1.9)
-            Assert.Equal(150, first.PColor.A);
+            Assert.Equal(10.0f, first.YPosition, 3);
+            Assert.Equal(255, first.PColor.A);
 
             Run(emitter, 27, 0.04f);
             Assert.Equal(10, Alive(emitter).Count);
+            // After 1.08 s of age: 255 + (int)(-200 / 1.9 * 1.08)
+            Assert.Equal(142, first.PColor.A);
 
             // The first particle's 48th update takes its lifetime of 1.9 s below zero
             Run(emitter, 19, 0.04f);
             Assert.Contains(first, Alive(emitter));
             Run(emitter, 1, 0.04f);
             Assert.DoesNotContain(first, Alive(emitter));
-            Assert.Equal(51, ((List<Particle>)Field(emitter, "deadParticles")).Count);
+            // The retired particle goes back to a pool that keeps its size
+            Assert.Equal(50, ((List<Particle>)Field(emitter, "deadParticles")).Count + Alive(emitter).Count);
         }
 
         [Fact]

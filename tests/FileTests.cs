@@ -39,7 +39,7 @@ namespace ParticleEditor.Tests
 
         static ParticleEmitter Saved()
         {
-            ParticleEmitter emitter = new ParticleEmitter("a", 30, 1.5f, 12, 1, 5, 2, 6, 3, 7, 0.5f, 2,
+            ParticleEmitter emitter = new ParticleEmitter("a", 30, 1.5f, 12, 1, 5, 8, 9, 2, 6, 3, 7, 0.5f, 2,
                 Color.FromArgb(255, 10, 20, 30), Color.FromArgb(0, 40, 50, 60), false, 4, 16, 8, 8, 8, 100, 100);
             emitter.ParticleImageID = 7;
             emitter.BurstTimer = 2.5f;
@@ -53,6 +53,7 @@ namespace ParticleEditor.Tests
             Assert.Equal(30, loaded.NumberOfParticles);
             Assert.Equal(5.0f, loaded.EndXPosition);
             Assert.Equal(7.0f, loaded.EndYVelocity);
+            Assert.Equal(2.0f, loaded.EndScale);
             Assert.Equal(16, loaded.EmitterRectWidth);
             Assert.False(loaded.IsLooping);
             Assert.Equal(Color.FromArgb(255, 10, 20, 30), loaded.StartColor);
@@ -61,7 +62,7 @@ namespace ParticleEditor.Tests
 
         static ParticleEmitter Blank()
         {
-            return new ParticleEmitter("b", 1, 1, 1, 0, 0, 0, 0, 0, 0, 1, 1, Color.White, Color.White, true, 0, 0, 0, 8, 8, 100, 100);
+            return new ParticleEmitter("b", 1, 1, 1, 0, 0, 0, 0, 0, 0, 0, 0, 1, 1, Color.White, Color.White, true, 0, 0, 0, 8, 8, 100, 100);
         }
 
         [Fact]
