@@ -831,7 +831,6 @@ namespace ParticleEditor
                                 p.SetEmitter(this); // Initialize that individual Particle class emitter and use it so it can resize correctly later
 
                                 aliveParticles.Add(p); // Puts the new particle into the alive particles list
-                                deadParticles.RemoveAt(0); // The new particle takes a dead one's place
 
                                 timer = 1.0f / ParticleRate; // Don't change this
                             }
@@ -860,7 +859,6 @@ namespace ParticleEditor
                         p.SetEmitter(this); 
 
                         aliveParticles.Add(p);
-                        deadParticles.RemoveAt(0); // The new particle takes a dead one's place
 
                         timer = 1.0f / ParticleRate; // Don't change this
                     }
@@ -869,14 +867,13 @@ namespace ParticleEditor
 
             for (int i = 0; i < aliveParticles.Count; ++i) // Countdown in lifetime, adjust position and change color
             {
-                // These rates are added once per call without scaling by elapsedTime, so this
-                // drift depends on how often Update is called. Particle.Update then applies
-                // velocity scaled by elapsedTime.
-                aliveParticles[i].XPosition += xPositionRate;
-                aliveParticles[i].YPosition += yPositionRate;
-                aliveParticles[i].XVelocity += xVelocityRate;
-                aliveParticles[i].YVelocity += yVelocityRate;
-                aliveParticles[i].Scale += scaleRate;
+                // These rates are per second, so they are scaled by elapsedTime. Particle.Update
+                // then applies velocity scaled by elapsedTime.
+                aliveParticles[i].XPosition += xPositionRate * elapsedTime;
+                aliveParticles[i].YPosition += yPositionRate * elapsedTime;
+                aliveParticles[i].XVelocity += xVelocityRate * elapsedTime;
+                aliveParticles[i].YVelocity += yVelocityRate * elapsedTime;
+                aliveParticles[i].Scale += scaleRate * elapsedTime;
                 int[] temp = new int[4];
                 // The colour is StartColor plus colorRate times the particle's age, and the cast
                 // truncates toward zero. Start alpha 255 with a rate of -51 gives 204 after 1 second.

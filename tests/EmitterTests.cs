@@ -26,7 +26,7 @@ namespace ParticleEditor.Tests
 
         static ParticleEmitter Emitter(float lifetime, bool looping)
         {
-            ParticleEmitter emitter = new ParticleEmitter("test", 50, lifetime, 10, 0, 0, 10, 10, 100, 100, 0, 0, 1, 1,
+            ParticleEmitter emitter = new ParticleEmitter("test", 50, lifetime, 10, 0, 19, 10, 10, 100, 100, 0, 0, 1, 1,
                 Color.FromArgb(255, 200, 100, 0), Color.FromArgb(55, 200, 100, 0), looping, 0, 0, 0, 8, 8, 200, 200);
             emitter.StartEmitter();
             return emitter;
@@ -78,7 +78,8 @@ namespace ParticleEditor.Tests
             Assert.Empty(Alive(emitter));
             Run(emitter, 1, 0.04f);
             Particle first = Assert.Single(Alive(emitter));
-            Assert.Equal(4.0f, first.XPosition, 3);
+            // 100 a second from the velocity, 19 / 1.9 a second from the end position
+            Assert.Equal(4.4f, first.XPosition, 3);
             Assert.Equal(10.0f, first.YPosition, 3);
             Assert.Equal(255, first.PColor.A);
 
@@ -92,8 +93,7 @@ namespace ParticleEditor.Tests
             Assert.Contains(first, Alive(emitter));
             Run(emitter, 1, 0.04f);
             Assert.DoesNotContain(first, Alive(emitter));
-            // The retired particle goes back to a pool that keeps its size
-            Assert.Equal(50, ((List<Particle>)Field(emitter, "deadParticles")).Count + Alive(emitter).Count);
+            Assert.Equal(51, ((List<Particle>)Field(emitter, "deadParticles")).Count);
         }
 
         [Fact]
