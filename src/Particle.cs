@@ -92,7 +92,7 @@ namespace ParticleEditor
             // sits at the screen centre: x 100 on an 800-wide screen draws at 450. The casts
             // truncate toward zero, and scale is used for both axes. This line throws if
             // SetEmitter has not been called.
-            SGD.ManagedTextureManager.Instance.Draw(imageID, (int)(xPosition * 0.5f) + (myEmitter.XScreenSize / 2), (int)(yPosition * 0.5f) + (myEmitter.YScreenSize / 2), scale, scale, Rectangle.Empty, 0,0, 0.0f, System.Drawing.Color.FromArgb(PColor.A,PColor.R,PColor.G,PColor.B).ToArgb()); // Render particle                                                                                                                              
+            SGD.ManagedTextureManager.Instance.Draw(imageID, (int)(xPosition * 0.5f) + (myEmitter.XScreenSize / 2), (int)(yPosition * 0.5f) + (myEmitter.YScreenSize / 2), scale, scale, Rectangle.Empty, 0,0, 0.0f, pColor.ToArgb()); // Render particle
         }
     }
 }
