@@ -425,7 +425,7 @@ namespace ParticleEditor
                 // SaveInBinary writes the name length as a separate int before the string.
                 // ReadString reads its own length prefix, so this value is read only to move past
                 // it.
-                int temp = reader.ReadInt32();
+                reader.ReadInt32();
                 Name = reader.ReadString();
                 // ReadBytes returns fewer bytes at the end of the stream, and
                 // BitConverter.ToSingle then throws. A truncated file therefore fails at the first
@@ -540,7 +540,7 @@ namespace ParticleEditor
                 // An int length is written ahead of the string, and BinaryWriter also prefixes the
                 // string with its own length, so the name carries two length prefixes.
                 writer.Write(Name.Length);
-                writer.Write(Name.ToString());
+                writer.Write(Name);
                 writer.Write(ParticleLifetime);
                 writer.Write(NumberOfParticles);
                 writer.Write(ParticleRate);
