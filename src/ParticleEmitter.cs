@@ -812,28 +812,26 @@ namespace ParticleEditor
                     if (burstTimer > 0.0f) // Start burst mode and set it off, wait and then you can burst again
                     {
                         burstTimer -= elapsedTime; // Set up the burst timer
+                        if (timer < 0.0f)
                         {
-                            if (timer < 0.0f)
-                            {
-                                // Each burst particle sets new end velocities for the whole
-                                // emitter. The recomputed rates then apply to every alive
-                                // particle, not only the new one.
-                                endXVelocity = randomVelocity.Next(-20, 20);
-                                endYVelocity = randomVelocity.Next(-20, 20);
-                                UpdateXVelocityRate();
-                                UpdateYVelocityRate();
+                            // Each burst particle sets new end velocities for the whole
+                            // emitter. The recomputed rates then apply to every alive
+                            // particle, not only the new one.
+                            endXVelocity = randomVelocity.Next(-20, 20);
+                            endYVelocity = randomVelocity.Next(-20, 20);
+                            UpdateXVelocityRate();
+                            UpdateYVelocityRate();
 
-                                // The emit offsets shift only the spawn point; the stored start
-                                // positions stay unchanged.
-                                Particle p = new Particle(startXPosition + XEmitOffset, startYPosition + YEmitOffset, startXVelocity,
-                                          startYVelocity, startScale, startColor, particleLifetime);
+                            // The emit offsets shift only the spawn point; the stored start
+                            // positions stay unchanged.
+                            Particle p = new Particle(startXPosition + XEmitOffset, startYPosition + YEmitOffset, startXVelocity,
+                                      startYVelocity, startScale, startColor, particleLifetime);
 
-                                p.SetEmitter(this); // Initialize that individual Particle class emitter and use it so it can resize correctly later
+                            p.SetEmitter(this); // Initialize that individual Particle class emitter and use it so it can resize correctly later
 
-                                aliveParticles.Add(p); // Puts the new particle into the alive particles list
+                            aliveParticles.Add(p); // Puts the new particle into the alive particles list
 
-                                timer = 1.0f / ParticleRate; // Don't change this
-                            }
+                            timer = 1.0f / ParticleRate; // Don't change this
                         }
                     }
                     else
